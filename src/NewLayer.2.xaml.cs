@@ -59,6 +59,18 @@ namespace ZaltaLix.Controls
             BuildSiteIList(0u);
         }
 
+        private void ModelEvents_EntityDeleting(object sender, object e)
+        {
+            dynamic myE = ((dynamic)e).Project;
+            if (myE == null) return;
+
+            // The material still exists while it is being deleted, so the rebuild leaves its serial
+            // out; BuildSiteIList skips the material kinds that it does not list.
+            var myEntity = myE.Concordance.Lookup(((dynamic)e).EntitySerialNumber);
+            if (TrimbleShim.MyIs(myEntity, TrimbleShim.MaterialBaseType))
+                BuildSiteIList((uint)myEntity.SerialNumber);
+        }
+
         /// <summary>
         /// Binds a private instance method by name to the event's own handler type; a misspelt name
         /// leaves the method null and delegate creation throws.

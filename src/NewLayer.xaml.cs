@@ -37,12 +37,12 @@ namespace ZaltaLix.Controls
         /// Layer stays null until a layer exists, which marks the dialog as creating rather than
         /// editing.
         /// </summary>
-        public object Layer { get; private set; }
+        public dynamic Layer { get; private set; }
         private object m_Layer;
 
         private dynamic ctrlLinestyle;
 
-        private object m_Project { get; set; }
+        private dynamic m_Project { get; set; }
 
         private TrimbleShim TrimbleShim { get; set; }
 
@@ -202,5 +202,21 @@ namespace ZaltaLix.Controls
         private EventInfo EntityDeleting_EventInfo { get; set; }
         private Delegate EntityEditedHandler { get; set; }
         private Delegate EntityDeletedHandler { get; set; }
+
+        /// <summary>
+        /// Value is an object so that each combo's default, an int for the lineweight and a uint
+        /// for the category, equals the boxed value of its item.
+        /// </summary>
+        private class CBItem
+        {
+            public object Value { get; set; }
+            public string Text { get; set; }
+        }
+
+        private class DisplayPriortyItem
+        {
+            public byte Value { get; set; }
+            public string Text { get; set; }
+        }
     }
 }

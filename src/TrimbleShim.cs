@@ -134,7 +134,7 @@ namespace ZaltaLix.Controls {
 
         // Main TBC Window
         private static dynamic m_TrimbleMainWindow = null;
-        internal object TBCMainWindow
+        internal dynamic TBCMainWindow
         {
             get
             {
