@@ -170,7 +170,7 @@ namespace ZaltaLix.Controls {
         /// <param name="enumType"></param>
         /// <param name="valueName"></param>
         /// <returns></returns>
-        internal object GetTBCEnum(Type enumType, string valueName)
+        internal dynamic GetTBCEnum(Type enumType, string valueName)
         {
             // Enum.Parse matches names case-sensitively and throws ArgumentException for a name
             // the enum does not define.
