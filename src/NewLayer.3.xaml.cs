@@ -79,9 +79,9 @@ namespace ZaltaLix.Controls
             int selectedCategory = Convert.ToInt32(ctrlCBCategory.SelectedValue);
             // Boundary options are enabled for any surface category except NotAssigned, Unknown
             // and Unused.
-            if (selectedCategory != (int)TrimbleShim.GetTBCEnum(TrimbleShim.LayerSurfaceCategoryType, "NotAssigned") &&
-                selectedCategory != (int)TrimbleShim.GetTBCEnum(TrimbleShim.LayerSurfaceCategoryType, "Unknown") &&
-                selectedCategory != (int)TrimbleShim.GetTBCEnum(TrimbleShim.LayerSurfaceCategoryType, "Unused"))
+            if (selectedCategory != Convert.ToInt32(TrimbleShim.GetTBCEnum(TrimbleShim.LayerSurfaceCategoryType, "NotAssigned")) &&
+                selectedCategory != Convert.ToInt32(TrimbleShim.GetTBCEnum(TrimbleShim.LayerSurfaceCategoryType, "Unknown")) &&
+                selectedCategory != Convert.ToInt32(TrimbleShim.GetTBCEnum(TrimbleShim.LayerSurfaceCategoryType, "Unused")))
             {
                 isEnabled = true;
             }

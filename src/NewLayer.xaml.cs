@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
+using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Reflection;
 using System.Windows.Interop;
 using DevExpress.Xpf.LayoutControl;
@@ -196,6 +198,89 @@ namespace ZaltaLix.Controls
             WindowInteropHelper windowHandle = new WindowInteropHelper(this);
             windowHandle.EnsureHandle();
             windowHandle.Owner = TBCShellForm.Handle;
+        }
+
+        private void ctrlName_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            // The key becomes the character it would type, so an illegal one is refused before it
+            // reaches the name.
+            uint virtualKey = (uint)KeyInterop.VirtualKeyFromKey(e.Key);
+            byte[] keyState = new byte[256];
+            if (!GetKeyboardState(keyState)) return;
+
+            StringBuilder typed = new StringBuilder(4);
+            if (ToUnicode(virtualKey, MapVirtualKey(virtualKey, MapType.MAPVK_VK_TO_VSC), keyState, typed, typed.Capacity, 0) > 0
+                && m_IllegalChars.Contains(typed[0]))
+            {
+                e.Handled = true;
+            }
+        }
+
+        private string ValidateLayerName(string name)
+        {
+            if (name.Length == 0)
+            {
+                return "Please enter a name for the layer.";
+            }
+
+            if (m_IllegalChars.Any(illegalCh => name.Contains(illegalCh)))
+            {
+                return "The specified layer name contains one or more of the following illegal characters:\r\n\n\t<>/:;?*,=’\r\n\nPlease remove the illegal characters and try again";
+            }
+
+            foreach (var layer in m_Project.GetMemberContainer(TrimbleShim.GetTBCEnum(TrimbleShim.MandatoryContainersType, "LayerCollection")))
+            {
+                if (string.Equals(((string)layer.Name).Trim(), name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return "The specified layer name has already been used.";
+                }
+            }
+
+            return string.Empty;
+        }
+
+        private void OK_Click(object sender, RoutedEventArgs e)
+        {
+            string name = ctrlName.Text.Trim();
+            string error = ValidateLayerName(name);
+            if (!string.IsNullOrEmpty(error))
+            {
+                MessageBox.Show(this, error, Title);
+                return;
+            }
+
+            object commandGranSubStep = TrimbleShim.GetTBCEnum(TrimbleShim.CommandGranularityType, "SubStep");
+            TrimbleShim.AddBeginMark(m_Project, commandGranSubStep, "New Layer");
+
+            using (IDisposable transactionMark = (IDisposable)TrimbleShim.TransactMethodCall(m_Project.TransactionManager))
+            {
+                dynamic layer = m_Project.GetMemberContainer(TrimbleShim.GetTBCEnum(TrimbleShim.MandatoryContainersType, "LayerCollection")).Add(TrimbleShim.LayerType);
+                layer.Name = name;
+                layer.LineStyle = (uint)ctrlLinestyle.SelectedSerialNumber;
+                // Hundredths of a millimetre, as the lineweight items hold them.
+                layer.LineWeight = Convert.ToUInt32(ctrlCBLineweight.SelectedValue);
+                layer.DisplayPriority = TrimbleShim.GetTBCEnum(TrimbleShim.DisplayPriorityType, Convert.ToInt32(ctrlDisplayPriority.SelectedValue));
+
+                // LayerControl's category filter reads the category as a uint under this key.
+                uint category = Convert.ToUInt32(ctrlCBCategory.SelectedValue);
+                if (category != (uint)TrimbleShim.GetTBCEnum(TrimbleShim.LayerSurfaceCategoryType, "NotAssigned"))
+                {
+                    string attKey = (string)TrimbleShim.LayerSurfaceType.GetField("LayerAttributeKey", BindingFlags.Static | BindingFlags.Public).GetValue(null);
+                    TrimbleShim.GetUserAttributes(layer)[attKey] = category;
+                }
+
+                dynamic takeoff = TrimbleShim.TakeoffLayerMaterials_GetLayerMaterial(m_Project, (uint)layer.SerialNumber, true);
+                takeoff.SiteMaterial = Convert.ToUInt32(ctrlCBSiteMaterial.SelectedValue);
+                takeoff.ContainsBoundary = ctrlContainsBoundary.IsChecked == true;
+                takeoff.ContainsSurfaceBoundaries = ctrlContainsSurfaceBoundaries.IsChecked == true;
+
+                m_Layer = layer;
+                ((dynamic)transactionMark).Commit();
+            }
+            TrimbleShim.AddEndMark(m_Project, commandGranSubStep);
+
+            Layer = m_Layer;
+            DialogResult = true;
         }
 
         private EventInfo EntityEdited_EventInfo { get; set; }

@@ -183,9 +183,9 @@ namespace ZaltaLix.Controls {
         /// <param name="enumType"></param>
         /// <param name="value"></param>
         /// <returns></returns>
-        internal object GetTBCEnum(Type enumType, int value)
+        internal dynamic GetTBCEnum(Type enumType, int value)
         {
-            return Convert.ChangeType(value, enumType);
+            return Enum.ToObject(enumType, value);
         }
 
         internal Type FixedSerialType;

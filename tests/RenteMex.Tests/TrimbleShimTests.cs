@@ -59,12 +59,16 @@ namespace RenteMex.Tests
         }
 
         [Fact]
-        public void GetTBCEnum_ParsesNamesOnly()
+        public void GetTBCEnum_GivesTheHostsEnumValue()
         {
             object design = m_Shim.GetTBCEnum(m_Shim.LayerSurfaceCategoryType, "Design");
             Assert.Equal("Design", design.ToString());
             Assert.IsType(m_Shim.LayerSurfaceCategoryType, design);
             Assert.Throws<ArgumentException>(() => m_Shim.GetTBCEnum(m_Shim.LayerSurfaceCategoryType, "Roads"));
+
+            // By number, as the new-layer dialog sets a layer's display priority.
+            object normal = m_Shim.GetTBCEnum(m_Shim.DisplayPriorityType, "Normal");
+            Assert.Equal(normal, (object)m_Shim.GetTBCEnum(m_Shim.DisplayPriorityType, Convert.ToInt32(normal)));
         }
 
         [Fact]

@@ -40,7 +40,12 @@ namespace Trimble.Vce.UI.Controls.Wpf
         public uint SelectedSerialNumber
         {
             get { return m_Combo.SelectedValue is uint serial ? serial : 0; }
-            set { m_Combo.SelectedValue = value; }
+            set
+            {
+                // A member added since the last listing can be selected at once.
+                Refresh();
+                m_Combo.SelectedValue = value;
+            }
         }
 
         public object SelectedSnapIn
