@@ -480,6 +480,12 @@ namespace ZaltaLix.Controls
                                     new UIPropertyMetadata(true,
                                                           (o, args) =>
                                                           {
+                                                              FileBrowse ctrl = o as FileBrowse;
+                                                              if (ctrl != null)
+                                                              {
+                                                                  ctrl.menuProjectData.Visibility = (bool)args.NewValue ?
+                                                                        Visibility.Visible : Visibility.Collapsed;
+                                                              }
                                                           }));
         #endregion
 
