@@ -216,6 +216,11 @@ namespace ZaltaLix.Controls
             }
         }
 
+        private dynamic LayerCollection
+        {
+            get { return m_Project.GetMemberContainer(TrimbleShim.GetTBCEnum(TrimbleShim.MandatoryContainersType, "LayerCollection")); }
+        }
+
         private string ValidateLayerName(string name)
         {
             if (name.Length == 0)
@@ -228,7 +233,7 @@ namespace ZaltaLix.Controls
                 return "The specified layer name contains one or more of the following illegal characters:\r\n\n\t<>/:;?*,=’\r\n\nPlease remove the illegal characters and try again";
             }
 
-            foreach (var layer in m_Project.GetMemberContainer(TrimbleShim.GetTBCEnum(TrimbleShim.MandatoryContainersType, "LayerCollection")))
+            foreach (var layer in LayerCollection)
             {
                 if (string.Equals(((string)layer.Name).Trim(), name, StringComparison.OrdinalIgnoreCase))
                 {
@@ -254,7 +259,7 @@ namespace ZaltaLix.Controls
 
             using (IDisposable transactionMark = (IDisposable)TrimbleShim.TransactMethodCall(m_Project.TransactionManager))
             {
-                dynamic layer = m_Project.GetMemberContainer(TrimbleShim.GetTBCEnum(TrimbleShim.MandatoryContainersType, "LayerCollection")).Add(TrimbleShim.LayerType);
+                dynamic layer = LayerCollection.Add(TrimbleShim.LayerType);
                 layer.Name = name;
                 layer.LineStyle = (uint)ctrlLinestyle.SelectedSerialNumber;
                 // Hundredths of a millimetre, as the lineweight items hold them.
