@@ -152,7 +152,11 @@ namespace ZaltaLix.Controls
                 System.Windows.Forms.FolderBrowserDialog folderBrowseDialog = new System.Windows.Forms.FolderBrowserDialog();
                 if (folderBrowseDialog != null)
                 {
-                    if (!string.IsNullOrEmpty(filename))
+                    if (bIsProjectFolderBrowse || bIsSettingsFolderBrowse)
+                    {
+                        folderBrowseDialog.SelectedPath = fileDir;
+                    }
+                    else if (!string.IsNullOrEmpty(filename))
                     {
                         // In folder mode FileName holds a folder, so GetDirectoryName starts the
                         // dialog at its parent.
