@@ -312,10 +312,9 @@ namespace ZaltaLix.Controls
                         lc.TBCLayerControl.SelectedSerialNumber = ((dynamic)args.NewValue).SerialNumber;
                     }
 
-                    // OldValue and NewValue are converted with Convert.ToUInt32. That succeeds for
-                    // null, which becomes 0, and for numeric values, but throws for a layer
-                    // object.
-                    lc.OnValueChanged(new ValueChangedEventArgs(Convert.ToUInt32(args.OldValue), Convert.ToUInt32(args.NewValue)));
+                    // The event carries the old and new layers' serial numbers, 0 for no layer.
+                    lc.OnValueChanged(new ValueChangedEventArgs(args.OldValue is null ? 0 : (uint)((dynamic)args.OldValue).SerialNumber,
+                        args.NewValue is null ? 0 : (uint)((dynamic)args.NewValue).SerialNumber));
                 }
             }));
 
@@ -412,7 +411,7 @@ namespace ZaltaLix.Controls
                 var activeView = TrimbleShim.TBCMainWindow.AppViewManager.ActiveView;
                 if (activeView != null)
                 {
-                    var project = TrimbleShim.CurrentProject;
+                    var project = m_Project;
                     var viewFilter = project.Concordance.Lookup(activeView.ViewFilter);
                     if (viewFilter != null)
                     {
@@ -462,14 +461,6 @@ namespace ZaltaLix.Controls
                     {
                         var val = (uint)ua[attKey];
                         layerSerial = val;
-                    }
-
-                    // Hidden layers are dropped while the cache is being built, so the visibility
-                    // state at that moment stays baked into m_AllLayers. If the Visible toggle
-                    // changes later, those layers return only after the cache is cleared.
-                    if (minusThese.Contains(layer.SerialNumber))
-                    {
-                        continue;
                     }
 
                     var n = layer.Name.Trim();
@@ -537,7 +528,7 @@ namespace ZaltaLix.Controls
             }
 
             // Layer zero always heads the list whatever the filters are. The combo is then pointed
-            // at it, which also explains why the selectMe argument has no effect here.
+            // at selectMe, so a reload keeps the caller's layer.
             if (m_Layer0 != null)
             {
                 var item = new CBItem();
@@ -553,7 +544,7 @@ namespace ZaltaLix.Controls
             // collapsing the list.
             m_IgnoreChange = true;
             ctrlLayerCombo.ItemsSource = result;
-            ctrlLayerCombo.SelectedValue = m_Layer0.SerialNumber;
+            ctrlLayerCombo.SelectedValue = selectMe;
             m_IgnoreChange = false;
             return result;
         }

@@ -66,9 +66,8 @@ namespace ZaltaLix.Controls
             Version vsActive = TrimbleShim.TBCVersion();
 
             ctrlContainsSurfaceBoundaries.Visibility = Visibility.Collapsed; //default to collapsed
-            // The comparison is strict, so a host reporting exactly 5.70 still hides the surface
-            // category option; only later versions show it.
-            if (vsActive > vsSurfaceCategoryMinRequirement) ctrlContainsSurfaceBoundaries.Visibility = Visibility.Visible;
+            // 5.70 is the first version that supports it, so it is shown from 5.70 on.
+            if (vsActive >= vsSurfaceCategoryMinRequirement) ctrlContainsSurfaceBoundaries.Visibility = Visibility.Visible;
 
             //Let's make and style a custom LineStyle control to make this window look better, and actually work
             dynamic LineStyleInc = TrimbleShim.LineStylePickerControl();
