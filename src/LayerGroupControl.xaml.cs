@@ -30,12 +30,10 @@ namespace ZaltaLix.Controls
                                     if ((ctrl.ctrlLayerGroups.SelectedValue == null) || ((uint)ctrl.ctrlLayerGroups.SelectedValue != newValue))
                                     {
                                         ctrl.ctrlLayerGroups.SelectedValue = newValue;
-                                        // ValueChanged is raised only when the combo had to be
-                                        // moved to the new value. A change that started from the
-                                        // combo's own selection already matches it, so no event is
-                                        // raised for it.
-                                        ctrl.OnValueChanged(new ValueChangedEventArgs(Convert.ToUInt32(args.OldValue), Convert.ToUInt32(args.NewValue)));
                                     }
+                                    // ValueChanged is raised for every change, also one that
+                                    // started from the combo's own selection.
+                                    ctrl.OnValueChanged(new ValueChangedEventArgs(Convert.ToUInt32(args.OldValue), Convert.ToUInt32(args.NewValue)));
                                 }
                             }
                         ), new CoerceValueCallback(
@@ -127,8 +125,8 @@ namespace ZaltaLix.Controls
             this.Unloaded += new RoutedEventHandler(LayerGroupControl_Unloaded);
 
             // The preview event fires before focus actually moves. Focus moving into the filter
-            // box, the combo or one of its drop-down items keeps filter mode on; focus going
-            // anywhere else switches it off and reloads the full list.
+            // box, the combo, one of its drop-down items, or the case or Filter button keeps
+            // filter mode on; focus going anywhere else switches it off and reloads the full list.
             PreviewLostKeyboardFocus += LayerGroupControl_LostFocus;
         }
 
@@ -136,7 +134,8 @@ namespace ZaltaLix.Controls
 
         private void LayerGroupControl_LostFocus(object sender, System.Windows.Input.KeyboardFocusChangedEventArgs e)
         {
-            if ((e.NewFocus != this.ctrlFilter) && (e.NewFocus != this.ctrlLayerGroups) && !(e.NewFocus is ComboBoxItem))
+            if ((e.NewFocus != this.ctrlFilter) && (e.NewFocus != this.ctrlLayerGroups) && !(e.NewFocus is ComboBoxItem)
+                && (e.NewFocus != this.btnCase) && (e.NewFocus != this.btnFilter))
             {
                 this.btnFilter.IsChecked = false;
                 this.btnFilter_Click(this.btnFilter, null);
