@@ -45,8 +45,8 @@ namespace ZaltaLix.Controls
             // The tooltip is bound to the full path, while the text box shows the shortened form.
             BindingOperations.SetBinding(ctrlFile, ToolTipProperty, myBinding);
 
-            // A failure to create the shim is ignored. Project-folder browsing then depends on
-            // TrimbleShim being set.
+            // A failure to create the shim is ignored. Project-folder browsing then has no folder
+            // to start in.
             try
             {
                 TrimbleShim = new TrimbleShim();
@@ -210,7 +210,7 @@ namespace ZaltaLix.Controls
                         this.SetValue(FileNameProperty, openDialog.FileName);
 
                         // No need to change directory if user just cancelled dialog and did not actually change the file
-                        if (openDialog.FileName != FileName && !bIsProjectFolderBrowse && !string.IsNullOrEmpty(FileName))
+                        if (filename != FileName && !bIsProjectFolderBrowse && !string.IsNullOrEmpty(FileName))
                         {
                             // Set the current directory to where the file is
                             Directory.SetCurrentDirectory(Path.GetDirectoryName(this.FileName));
@@ -607,7 +607,7 @@ namespace ZaltaLix.Controls
 
         private string GetProjectFolder()
         {
-            return TrimbleShim.ProjectDataFolder;
+            return TrimbleShim?.ProjectDataFolder ?? string.Empty;
         }
 
         /// <summary>

@@ -309,7 +309,7 @@ namespace ZaltaLix.Controls
                 {
                     if (lc.TBCLayerControl != null)
                     {
-                        lc.TBCLayerControl.SelectedSerialNumber = ((dynamic)args.NewValue).SerialNumber;
+                        lc.TBCLayerControl.SelectedSerialNumber = args.NewValue is null ? 0 : (uint)((dynamic)args.NewValue).SerialNumber;
                     }
 
                     // The event carries the old and new layers' serial numbers, 0 for no layer.

@@ -178,7 +178,7 @@ namespace ZaltaLix.Controls
                 return;
 
             // Edits to entities that are not layer groups are ignored. A layer-group edit reloads
-            // the list and selects the edited group, which can change the current selection.
+            // the list and keeps the current selection.
             dynamic lookup = project.Concordance.Lookup(e.EntitySerialNumber);
             if (lookup == null)
                 return;
@@ -186,15 +186,15 @@ namespace ZaltaLix.Controls
             if (!this.TrimbleShim.MyIs(lookup, this.TrimbleShim.LayerGroupType))
                 return;
 
-            LoadLayerGroupList(lookup.SerialNumber);
+            LoadLayerGroupList(SerialNumber);
         }
 
         // Triggers when the project model has an entity deleted.
         private void ModelEvents_EntityDeleting(object sender, dynamic e)
         {
             // This runs before the deletion completes, while the entity can still be looked up and
-            // its type checked. The reload passes no selection, so the combo falls back to
-            // "<None>" (0).
+            // its type checked. The reload leaves the group out and keeps the selection; only when
+            // the selected group is deleted does the combo fall back to "<None>" (0).
             dynamic lookup = e.Project.Concordance.Lookup(e.EntitySerialNumber);
             if (lookup == null)
                 return;
@@ -202,7 +202,8 @@ namespace ZaltaLix.Controls
             if (!this.TrimbleShim.MyIs(lookup, this.TrimbleShim.LayerGroupType))
                 return;
 
-            LoadLayerGroupList();
+            uint deleted = lookup.SerialNumber;
+            LoadLayerGroupList(SerialNumber == deleted ? 0 : SerialNumber, deleted);
         }
 
         private void LayerGroupControl_Loaded(object sender, RoutedEventArgs e)
@@ -232,11 +233,13 @@ namespace ZaltaLix.Controls
         /// </summary>
         public void Dispose()
         {
-            EntityEdited_EventInfo.RemoveEventHandler(null, EntityEditedHandler);
-            EntityDeleting_EventInfo.RemoveEventHandler(null, EntityDeletedHandler);
+            if (EntityEdited_EventInfo != null && EntityEditedHandler != null)
+                EntityEdited_EventInfo.RemoveEventHandler(null, EntityEditedHandler);
+            if (EntityDeleting_EventInfo != null && EntityDeletedHandler != null)
+                EntityDeleting_EventInfo.RemoveEventHandler(null, EntityDeletedHandler);
         }
 
-        private List<CBItem> LoadLayerGroupList(uint selectMe = 0)
+        private List<CBItem> LoadLayerGroupList(uint selectMe = 0, uint leaveOut = 0)
         {
             List<CBItem> ret = new List<CBItem>();
             bool boolFilters = false;
@@ -279,7 +282,7 @@ namespace ZaltaLix.Controls
                 }
 
 
-                if (boolContains == true)
+                if (boolContains == true && item.SerialNumber != leaveOut)
                 {
                     ret.Add(new CBItem
                     {

@@ -60,9 +60,9 @@ namespace ZaltaLix.Controls.Converters
             CultureInfo culture)
         {
             // Unchecking writes nothing back, so only the checked control sets the source, and it
-            // sets it to the parameter itself.
+            // sets it to the parameter converted to the source's type, an enum by its name.
             return (value != null && value.Equals(true))
-                ? parameter
+                ? (targetType.IsEnum ? Enum.Parse(targetType, parameter.ToString()) : System.Convert.ChangeType(parameter, targetType))
                 : Binding.DoNothing;
         }
         #endregion ConvertBack
