@@ -71,10 +71,10 @@ namespace ZaltaLix.Controls {
         internal TrimbleShim()
         {
             AssemblyName Name = new AssemblyName("Trimble.Vce.UI.UIManager");
-            Assembly Aseemdy = Assembly.Load(Name);
+            Assembly assembly = Assembly.Load(Name);
             // TheOffice is static, so every new instance overwrites it. It is read before the SDK
             // probe because the UIManager assembly has the same name in both layouts.
-            TheOffice = Aseemdy.GetType("Trimble.Vce.UI.UIManager.TrimbleOffice").GetProperty("TheOffice").GetValue(null);
+            TheOffice = assembly.GetType("Trimble.Vce.UI.UIManager.TrimbleOffice").GetProperty("TheOffice").GetValue(null);
             try
             {
                 // This load only probes which assembly layout is present. If it succeeds, the Sdk
@@ -90,43 +90,43 @@ namespace ZaltaLix.Controls {
             // Only the assembly name depends on IsSDK. The full type names are the same in both
             // layouts.
             Name = new AssemblyName(IsSDK ? "Trimble.Sdk" : "Trimble.Vce.Core");
-            Aseemdy = Assembly.Load(Name);
-            ModelEventsType = Aseemdy.GetType("Trimble.Vce.Core.ModelEvents");
+            assembly = Assembly.Load(Name);
+            ModelEventsType = assembly.GetType("Trimble.Vce.Core.ModelEvents");
 
             Name = new AssemblyName(IsSDK ? "Trimble.Sdk.Core" : "Trimble.Vce.Core");
-            Aseemdy = Assembly.Load(Name);
-            ProjectType = Aseemdy.GetType("Trimble.Vce.Core.Components.Project");
-            LayerType = Aseemdy.GetType("Trimble.Vce.Core.Components.Layer");
-            LayerGroupType = Aseemdy.GetType("Trimble.Vce.Core.Components.LayerGroup");
-            LayerGroupCollectionType = Aseemdy.GetType("Trimble.Vce.Core.Components.LayerGroupCollection");
-            SnapInAttributeExtensionType = Aseemdy.GetType("Trimble.Vce.Core.Components.SnapInAttributeExtension");
-            TransactMethodCallType = Aseemdy.GetType("Trimble.Vce.Core.TransactMethodCall");
+            assembly = Assembly.Load(Name);
+            ProjectType = assembly.GetType("Trimble.Vce.Core.Components.Project");
+            LayerType = assembly.GetType("Trimble.Vce.Core.Components.Layer");
+            LayerGroupType = assembly.GetType("Trimble.Vce.Core.Components.LayerGroup");
+            LayerGroupCollectionType = assembly.GetType("Trimble.Vce.Core.Components.LayerGroupCollection");
+            SnapInAttributeExtensionType = assembly.GetType("Trimble.Vce.Core.Components.SnapInAttributeExtension");
+            TransactMethodCallType = assembly.GetType("Trimble.Vce.Core.TransactMethodCall");
 
             Name = new AssemblyName(IsSDK ? "Trimble.Sdk.Interfaces" : "Trimble.Vce.Interfaces");
-            Aseemdy = Assembly.Load(Name);
-            ISnapInType = Aseemdy.GetType("Trimble.Vce.Interfaces.SnapIn.ISnapIn");
-            ITransactionCollectorType = Aseemdy.GetType("Trimble.Vce.Interfaces.Core.ITransactionCollector");
-            DisplayPriorityType = Aseemdy.GetType("Trimble.Vce.Graphics.DisplayPriority");
-            CommandGranularityType = Aseemdy.GetType("Trimble.Vce.Interfaces.Client.CommandGranularity");
-            MandatoryContainersType = Aseemdy.GetType("Trimble.Vce.Interfaces.Client.MandatoryContainers");
-            Units_NumericType = Aseemdy.GetType("Trimble.Vce.Interfaces.Units.NumericType");
-            GhostTreatmentType = Aseemdy.GetType("Trimble.Vce.Interfaces.Client.GhostTreatment");
+            assembly = Assembly.Load(Name);
+            ISnapInType = assembly.GetType("Trimble.Vce.Interfaces.SnapIn.ISnapIn");
+            ITransactionCollectorType = assembly.GetType("Trimble.Vce.Interfaces.Core.ITransactionCollector");
+            DisplayPriorityType = assembly.GetType("Trimble.Vce.Graphics.DisplayPriority");
+            CommandGranularityType = assembly.GetType("Trimble.Vce.Interfaces.Client.CommandGranularity");
+            MandatoryContainersType = assembly.GetType("Trimble.Vce.Interfaces.Client.MandatoryContainers");
+            Units_NumericType = assembly.GetType("Trimble.Vce.Interfaces.Units.NumericType");
+            GhostTreatmentType = assembly.GetType("Trimble.Vce.Interfaces.Client.GhostTreatment");
 
             Name = new AssemblyName(IsSDK ? "Trimble.Sdk.Surface" : "Trimble.Vce.Gem");
-            Aseemdy = Assembly.Load(Name);
-            LayerSurfaceCategoryType = Aseemdy.GetType("Trimble.Vce.Gem.LayerSurfaceCategory");
-            LayerSurfaceType = Aseemdy.GetType("Trimble.Vce.Gem.LayerSurface");
+            assembly = Assembly.Load(Name);
+            LayerSurfaceCategoryType = assembly.GetType("Trimble.Vce.Gem.LayerSurfaceCategory");
+            LayerSurfaceType = assembly.GetType("Trimble.Vce.Gem.LayerSurface");
 
             Name = new AssemblyName(IsSDK ? "Trimble.Sdk.Construction" : "Trimble.Vce.Data.Construction");
-            Aseemdy = Assembly.Load(Name);
-            TopsoilLandscapeType = Aseemdy.GetType("Trimble.Vce.Data.Construction.Materials.TopsoilLandscape");
-            NonspecificSubgradeType = Aseemdy.GetType("Trimble.Vce.Data.Construction.Materials.NonspecificSubgrade");
-            MaterialBaseType = Aseemdy.GetType("Trimble.Vce.Data.Construction.Materials.MaterialBase");
-            ConstructionCommandsSettingsType = Aseemdy.GetType("Trimble.Vce.Data.Construction.Settings.ConstructionCommandsSettings");
+            assembly = Assembly.Load(Name);
+            TopsoilLandscapeType = assembly.GetType("Trimble.Vce.Data.Construction.Materials.TopsoilLandscape");
+            NonspecificSubgradeType = assembly.GetType("Trimble.Vce.Data.Construction.Materials.NonspecificSubgrade");
+            MaterialBaseType = assembly.GetType("Trimble.Vce.Data.Construction.Materials.MaterialBase");
+            ConstructionCommandsSettingsType = assembly.GetType("Trimble.Vce.Data.Construction.Settings.ConstructionCommandsSettings");
 
             Name = new AssemblyName(IsSDK ? "Trimble.Sdk.Units" : "Trimble.Vce.Units");
-            Aseemdy = Assembly.Load(Name);
-            SingleRevolutionModeType = Aseemdy.GetType("Trimble.Vce.Units.SingleRevolutionMode");
+            assembly = Assembly.Load(Name);
+            SingleRevolutionModeType = assembly.GetType("Trimble.Vce.Units.SingleRevolutionMode");
         }
 
         // current Project
@@ -198,10 +198,10 @@ namespace ZaltaLix.Controls {
         {
             if (FixedSerialType == null)
             {
-                Assembly Aseemdy = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Interfaces" : "Trimble.Vce.Core"));
+                Assembly assembly = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Interfaces" : "Trimble.Vce.Core"));
                 // The '+' in the type name is reflection syntax for a nested type, here
                 // FixedSerial declared inside Project.
-                FixedSerialType = Aseemdy.GetType(IsSDK ? "Trimble.Vce.Interfaces.Core.ProjectFixedSerial" : "Trimble.Vce.Core.Components.Project+FixedSerial");
+                FixedSerialType = assembly.GetType(IsSDK ? "Trimble.Vce.Interfaces.Core.ProjectFixedSerial" : "Trimble.Vce.Core.Components.Project+FixedSerial");
             }
             // The field must be a public static member of FixedSerialType. GetField returns null
             // for an unknown name, and the GetValue call then throws.
@@ -214,8 +214,8 @@ namespace ZaltaLix.Controls {
             {
                 // This property is not cached. Each read repeats the assembly load and the field
                 // lookup.
-                Assembly Aseemdy = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Interfaces" : "Trimble.Vce.Interfaces"));
-                Type ByBlockType = Aseemdy.GetType("Trimble.Vce.Graphics.ByBlock");
+                Assembly assembly = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Interfaces" : "Trimble.Vce.Interfaces"));
+                Type ByBlockType = assembly.GetType("Trimble.Vce.Graphics.ByBlock");
                 return (Color)ByBlockType.GetField("Color").GetValue(null);
             }
         }
@@ -224,8 +224,8 @@ namespace ZaltaLix.Controls {
         {
             get
             {
-                Assembly Aseemdy = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Interfaces" : "Trimble.Vce.Interfaces"));
-                Type ByLayerType = Aseemdy.GetType("Trimble.Vce.Graphics.ByLayer");
+                Assembly assembly = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Interfaces" : "Trimble.Vce.Interfaces"));
+                Type ByLayerType = assembly.GetType("Trimble.Vce.Graphics.ByLayer");
                 return (Color)ByLayerType.GetField("Color").GetValue(null);
             }
         }
@@ -236,8 +236,8 @@ namespace ZaltaLix.Controls {
         /// <returns></returns>
         internal object GetMaterialSiteManagerDlg()
         {
-            Assembly Aseemdy = Assembly.Load(new AssemblyName("Trimble.Vce.UI.ConstructionCommands"));
-            Type DlgType = Aseemdy.GetType("Trimble.Vce.UI.ConstructionCommands.MaterialSiteManager.MaterialSiteManagerDlg");
+            Assembly assembly = Assembly.Load(new AssemblyName("Trimble.Vce.UI.ConstructionCommands"));
+            Type DlgType = assembly.GetType("Trimble.Vce.UI.ConstructionCommands.MaterialSiteManager.MaterialSiteManagerDlg");
             return Activator.CreateInstance(DlgType);
         }
 
@@ -316,8 +316,8 @@ namespace ZaltaLix.Controls {
         /// <returns></returns>
         internal object TakeoffLayerMaterials_GetLayerMaterial(object project, uint layer, bool createIfNeeded)
         {
-            Assembly Aseemdy = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Surface" : "Trimble.Vce.Gem"));
-            Type TakeoffType = Aseemdy.GetType("Trimble.Vce.Gem.TakeoffLayerMaterials");
+            Assembly assembly = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Surface" : "Trimble.Vce.Gem"));
+            Type TakeoffType = assembly.GetType("Trimble.Vce.Gem.TakeoffLayerMaterials");
             // Static method call with a null target. The layer argument must be a uint to match
             // the selected overload.
             return TakeoffType.GetMethod("GetLayerMaterial", new Type[] { ProjectType, typeof(uint), typeof(bool) }).Invoke(null, new object[] { project, layer, createIfNeeded });
@@ -330,8 +330,8 @@ namespace ZaltaLix.Controls {
         /// <returns></returns>
         internal object TakeoffSettings_ProvideSiteImprovementMaterialCollection(object project)
         {
-            Assembly Aseemdy = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Surface" : "Trimble.Vce.Gem"));
-            Type SettingsType = Aseemdy.GetType("Trimble.Vce.Gem.TakeoffSettings");
+            Assembly assembly = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.Surface" : "Trimble.Vce.Gem"));
+            Type SettingsType = assembly.GetType("Trimble.Vce.Gem.TakeoffSettings");
             return SettingsType.GetMethod("ProvideSiteImprovementMaterialCollection", new Type[] { ProjectType }).Invoke(null, new object[] { project });
         }
 
@@ -344,8 +344,8 @@ namespace ZaltaLix.Controls {
                 // again on every access.
                 if (SearchPathType == null)
                 {
-                    Assembly Aseemdy = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.DiskIO" : "Trimble.DiskIO"));
-                    SearchPathType = Aseemdy.GetType("Trimble.DiskIO.SearchPath");
+                    Assembly assembly = Assembly.Load(new AssemblyName(IsSDK ? "Trimble.Sdk.DiskIO" : "Trimble.DiskIO"));
+                    SearchPathType = assembly.GetType("Trimble.DiskIO.SearchPath");
                 }
                 return (string)SearchPathType.GetProperty("ProjectDataFolder").GetValue(null);
             }
@@ -364,12 +364,12 @@ namespace ZaltaLix.Controls {
 
             // Only the class chain is walked, comparing each type for exact equality. Interfaces
             // that testType names are never matched.
-            Type Aseemdy = obj.GetType();
-            while (!(Aseemdy == null))
+            Type type = obj.GetType();
+            while (!(type == null))
             {
-                if (Aseemdy == testType)
+                if (type == testType)
                     return true;
-                Aseemdy = Aseemdy.BaseType;
+                type = type.BaseType;
             }
 
             return false;
@@ -383,8 +383,8 @@ namespace ZaltaLix.Controls {
         {
             get
             {
-                Assembly Aseemdy = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
-                return Aseemdy.GetType("Trimble.Vce.UI.Controls.Wpf.DistanceEdit");
+                Assembly assembly = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
+                return assembly.GetType("Trimble.Vce.UI.Controls.Wpf.DistanceEdit");
             }
         }
         internal object DistanceEditControl()
@@ -396,8 +396,8 @@ namespace ZaltaLix.Controls {
         {
             get
             {
-                Assembly Aseemdy = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
-                return Aseemdy.GetType("Trimble.Vce.UI.Controls.Wpf.NumericEdit");
+                Assembly assembly = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
+                return assembly.GetType("Trimble.Vce.UI.Controls.Wpf.NumericEdit");
             }
         }
         internal object NumericEditControl()
@@ -409,8 +409,8 @@ namespace ZaltaLix.Controls {
         {
             get
             {
-                Assembly Aseemdy = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
-                return Aseemdy.GetType("Trimble.Vce.UI.Controls.Wpf.AngularEdit");
+                Assembly assembly = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
+                return assembly.GetType("Trimble.Vce.UI.Controls.Wpf.AngularEdit");
             }
         }
         internal object AngularEditControl()
@@ -422,8 +422,8 @@ namespace ZaltaLix.Controls {
         {
             get
             {
-                Assembly Aseemdy = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
-                return Aseemdy.GetType("Trimble.Vce.UI.Controls.Wpf.LayerPicker");
+                Assembly assembly = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
+                return assembly.GetType("Trimble.Vce.UI.Controls.Wpf.LayerPicker");
             }
         }
         internal object LayerPickerControl()
@@ -435,8 +435,8 @@ namespace ZaltaLix.Controls {
         {
             get
             {
-                Assembly Aseemdy = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
-                return Aseemdy.GetType("Trimble.Vce.UI.Controls.Wpf.ColorPicker");
+                Assembly assembly = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
+                return assembly.GetType("Trimble.Vce.UI.Controls.Wpf.ColorPicker");
             }
         }
         internal object ColorPickerControl()
@@ -448,8 +448,8 @@ namespace ZaltaLix.Controls {
         {
             get
             {
-                Assembly Aseemdy = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
-                return Aseemdy.GetType("Trimble.Vce.UI.Controls.Wpf.LineStylePicker");
+                Assembly assembly = Assembly.Load(new AssemblyName("Trimble.Vce.UI.Controls"));
+                return assembly.GetType("Trimble.Vce.UI.Controls.Wpf.LineStylePicker");
             }
         }
         internal object LineStylePickerControl()
