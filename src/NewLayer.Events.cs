@@ -17,7 +17,7 @@ namespace ZaltaLix.Controls
             ShowInTaskbar = false;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             TrimbleShim.TBCMainWindow.SetHelpTopic(null);
-            BuildSiteIList(0u);
+            BuildSiteMaterialList(0u);
             WindowExtensions.HideMinMaxButtons(this);
             this.ctrlName.Focus();
         }
@@ -41,10 +41,10 @@ namespace ZaltaLix.Controls
         {
             // The event args are reached through dynamic, so a missing Project or
             // EntitySerialNumber member fails only at run time.
-            dynamic myE = ((dynamic)e).Project;
-            if (myE == null) return;
+            dynamic project = ((dynamic)e).Project;
+            if (project == null) return;
 
-            var myEntity = myE.Concordance.Lookup(((dynamic)e).EntitySerialNumber);
+            var myEntity = project.Concordance.Lookup(((dynamic)e).EntitySerialNumber);
             if (myEntity == null) return;
 
             // Only plain materials trigger a rebuild; topsoil/landscape and nonspecific subgrade
@@ -56,19 +56,19 @@ namespace ZaltaLix.Controls
             if (TrimbleShim.MyIs(myEntity, TrimbleShim.NonspecificSubgradeType))
                 return;
 
-            BuildSiteIList(0u);
+            BuildSiteMaterialList(0u);
         }
 
         private void ModelEvents_EntityDeleting(object sender, object e)
         {
-            dynamic myE = ((dynamic)e).Project;
-            if (myE == null) return;
+            dynamic project = ((dynamic)e).Project;
+            if (project == null) return;
 
             // The material still exists while it is being deleted, so the rebuild leaves its serial
-            // out; BuildSiteIList skips the material kinds that it does not list.
-            var myEntity = myE.Concordance.Lookup(((dynamic)e).EntitySerialNumber);
+            // out; BuildSiteMaterialList skips the material kinds that it does not list.
+            var myEntity = project.Concordance.Lookup(((dynamic)e).EntitySerialNumber);
             if (TrimbleShim.MyIs(myEntity, TrimbleShim.MaterialBaseType))
-                BuildSiteIList((uint)myEntity.SerialNumber);
+                BuildSiteMaterialList((uint)myEntity.SerialNumber);
         }
 
         /// <summary>

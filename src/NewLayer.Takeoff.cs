@@ -12,45 +12,42 @@ namespace ZaltaLix.Controls
     public partial class NewLayer : Window
     {
         /// <summary>Populate Site Material combo box</summary>
-        private void BuildSiteIList(uint beingDeleted = 0)
+        private void BuildSiteMaterialList(uint beingDeleted = 0)
         {
             // Clearing the source first lets the list be rebuilt from scratch, as when a material
             // is being deleted.
             ctrlCBSiteMaterial.ItemsSource = null;
             var siteMaterials = TrimbleShim.TakeoffSettings_ProvideSiteImprovementMaterialCollection(m_Project);
-            var xxx = new List<DictionaryEntry>();
-            var be = new DictionaryEntry(0u, "None");
-            xxx.Add(be);
-            var bystr = "User";
-            foreach (var ims in siteMaterials)
+            var items = new List<DictionaryEntry>();
+            var entry = new DictionaryEntry(0u, "None");
+            items.Add(entry);
+            foreach (var material in siteMaterials)
             {
                 // Skips the material whose serial equals beingDeleted, so it is left out of the
                 // list while its deletion is pending; the default 0 matches only the "None" key.
-                if (ims.SerialNumber != beingDeleted)
+                if (material.SerialNumber != beingDeleted)
                 {
                     // Only base materials are listed, leaving out topsoil/landscape and
                     // nonspecific subgrade ones.
-                    if(!TrimbleShim.MyIs(ims, TrimbleShim.TopsoilLandscapeType)
-                        && !TrimbleShim.MyIs(ims, TrimbleShim.NonspecificSubgradeType)
-                        && TrimbleShim.MyIs(ims, TrimbleShim.MaterialBaseType))
+                    if(!TrimbleShim.MyIs(material, TrimbleShim.TopsoilLandscapeType)
+                        && !TrimbleShim.MyIs(material, TrimbleShim.NonspecificSubgradeType)
+                        && TrimbleShim.MyIs(material, TrimbleShim.MaterialBaseType))
                     {
-                        var category = ims;
                         // A material with an empty UserCategory is shown under "User", e.g. "User:
                         // Gravel".
-                        var categoryName = bystr;
-                        if (category.UserCategory.Length != 0)
+                        var categoryName = "User";
+                        if (material.UserCategory.Length != 0)
                         {
-                            categoryName = category.UserCategory;
+                            categoryName = material.UserCategory;
                         }
-                        string a1 = categoryName + ": " + category.Name;
-                        be = new DictionaryEntry(ims.SerialNumber, a1);
-                        xxx.Add(be);
+                        entry = new DictionaryEntry(material.SerialNumber, categoryName + ": " + material.Name);
+                        items.Add(entry);
                     }
                 }
             }
-            if (xxx.Count > 0)
+            if (items.Count > 0)
             {
-                xxx.Sort(delegate (DictionaryEntry a, DictionaryEntry b)
+                items.Sort(delegate (DictionaryEntry a, DictionaryEntry b)
                 {
                     // Key 0 ("None") always sorts first; the rest sort by their "category: name"
                     // text.
@@ -62,10 +59,10 @@ namespace ZaltaLix.Controls
                         return string.Compare(a.Value as String, b.Value as String);
                 });
             }
-            if (xxx.Count > 0)
+            if (items.Count > 0)
             {
-                ctrlCBSiteMaterial.ItemsSource = xxx;
-                // Selects "None" by default; xxx always holds at least that entry, so both count
+                ctrlCBSiteMaterial.ItemsSource = items;
+                // Selects "None" by default; items always holds at least that entry, so both count
                 // checks pass.
                 ctrlCBSiteMaterial.SelectedValue = 0u;
             }

@@ -70,18 +70,18 @@ namespace ZaltaLix.Controls
             if (vsActive >= vsSurfaceCategoryMinRequirement) ctrlContainsSurfaceBoundaries.Visibility = Visibility.Visible;
 
             //Let's make and style a custom LineStyle control to make this window look better, and actually work
-            dynamic LineStyleInc = TrimbleShim.LineStylePickerControl();
+            dynamic lineStylePicker = TrimbleShim.LineStylePickerControl();
 
-            LineStyleInc.Name = "ctrlLinestyle";
+            lineStylePicker.Name = "ctrlLinestyle";
 
             // Without the ByLayer and ByBlock entries only concrete line styles can be picked,
             // which suits a style that defines the layer itself.
-            LineStyleInc.IncludeByLayerLineStyle = false;
-            LineStyleInc.IncludeByBlockLineStyle = false;
+            lineStylePicker.IncludeByLayerLineStyle = false;
+            lineStylePicker.IncludeByBlockLineStyle = false;
 
-            LineStyleInc.SetValue(Grid.ColumnProperty, 1);
-            LineStyleInc.SetValue(Grid.RowProperty, 2);
-            LineStyleInc.SetValue(FrameworkElement.MarginProperty, new Thickness(-3, 3, -3, 0));  //nudge ColumnSpan control left and slightly higher to make it sit proper
+            lineStylePicker.SetValue(Grid.ColumnProperty, 1);
+            lineStylePicker.SetValue(Grid.RowProperty, 2);
+            lineStylePicker.SetValue(FrameworkElement.MarginProperty, new Thickness(-3, 3, -3, 0));  //nudge ColumnSpan control left and slightly higher to make it sit proper
 
             // Replace ctrlPlaceHolder2 with ctrlLinestyle
             LayoutItem ctrlPlaceHolder2Parent = ctrlPlaceHolder2.Parent as LayoutItem;
@@ -91,9 +91,9 @@ namespace ZaltaLix.Controls
 
             // The picker takes over the placeholder's layout slot; the Grid row and column set
             // above apply to it from here.
-            ctrlPlaceHolder2Parent.Content = LineStyleInc; // Replace ctrlLinestyle
+            ctrlPlaceHolder2Parent.Content = lineStylePicker; // Replace ctrlLinestyle
 
-            ctrlLinestyle = LineStyleInc;
+            ctrlLinestyle = lineStylePicker;
             m_Project = currentProject;
 
             // A new layer starts with the solid line style, looked up by its fixed serial rather
@@ -164,11 +164,7 @@ namespace ZaltaLix.Controls
                 new CBItem() {Value = (uint) TrimbleShim.GetTBCEnum(TrimbleShim.LayerSurfaceCategoryType, "Utilities"),       Text = "Utilities"}
             };
 
-            // The lineWidths variable is reused for the category list; the lineweight combo
-            // already holds its own reference to the width list, so reassigning the local does not
-            // change its items.
-            lineWidths = categoryItems;
-            ctrlCBCategory.ItemsSource = lineWidths;
+            ctrlCBCategory.ItemsSource = categoryItems;
             ctrlCBCategory.DisplayMemberPath = "Text";
             ctrlCBCategory.SelectedValuePath = "Value";
             // Cast to uint like the item values so the selection matches the <None> entry.
@@ -190,7 +186,7 @@ namespace ZaltaLix.Controls
             EntityEditedHandler =   ModelEventsAddHandler(EntityEdited_EventInfo, "ModelEvents_EntityEdited");
             EntityDeletedHandler =  ModelEventsAddHandler(EntityDeleting_EventInfo, "ModelEvents_EntityDeleting");
 
-            dynamic TBCShellForm = ((dynamic)TrimbleShim.TBCMainWindow).Form;
+            dynamic TBCShellForm = TrimbleShim.TBCMainWindow.Form;
             // The host shell is a WinForms form, so ownership is set through the Win32 handle;
             // EnsureHandle creates it before the window is shown so the dialog stays above the
             // host's main window from its first paint.
