@@ -69,7 +69,7 @@ namespace ZaltaLix.Controls
 
                 m_LocalFolder = FileUtilities.GetLocalFolder();
                 m_Project = TrimbleShim.GetCurrentProject();
-                m_Layer0 = ((dynamic)m_Project).Concordance.Lookup(TrimbleShim.FixedSerial("LayerZero"));
+                m_Layer0 = m_Project.Concordance.Lookup(TrimbleShim.FixedSerial("LayerZero"));
                 dynamic picker = TrimbleShim.LayerPickerControl();
                 picker.AllowAddNew = false;
                 TBCLayerControl = picker;
@@ -220,20 +220,20 @@ namespace ZaltaLix.Controls
 
             // Only a layer edit invalidates the cache. Edits to non-layer entities are ignored so
             // the cached list is not rebuilt needlessly.
-            var serial = project.Concordance.Lookup(e.EntitySerialNumber);
-            if (serial == null) return;
+            var entity = project.Concordance.Lookup(e.EntitySerialNumber);
+            if (entity == null) return;
 
-            if (!TrimbleShim.MyIs(serial, TrimbleShim.LayerType)) return;
+            if (!TrimbleShim.MyIs(entity, TrimbleShim.LayerType)) return;
 
             m_AllLayers.Clear();
         }
 
         private void ModelEvents_EntityDeleting(object sender, dynamic e)
         {
-            var serial = e.Project.Concordance.Lookup(e.EntitySerialNumber);
-            if (serial == null) return;
+            var entity = e.Project.Concordance.Lookup(e.EntitySerialNumber);
+            if (entity == null) return;
 
-            if (!TrimbleShim.MyIs(serial, TrimbleShim.LayerType)) return;
+            if (!TrimbleShim.MyIs(entity, TrimbleShim.LayerType)) return;
 
             m_AllLayers.Clear();
         }
@@ -290,10 +290,9 @@ namespace ZaltaLix.Controls
         {
             get
             {
-                var TheTBCLayerControl = TBCLayerControl;
-                if (TheTBCLayerControl == null) return null;
+                if (TBCLayerControl == null) return null;
 
-                return TheTBCLayerControl.SelectedSnapIn;
+                return TBCLayerControl.SelectedSnapIn;
             }
             set
             {
@@ -332,8 +331,7 @@ namespace ZaltaLix.Controls
                 {
                     if (lc.TBCLayerControl != null)
                     {
-                        var value = (uint)args.NewValue;
-                        lc.TBCLayerControl.SelectedSerialNumber = value;
+                        lc.TBCLayerControl.SelectedSerialNumber = (uint)args.NewValue;
                     }
                     lc.OnValueChanged(new ValueChangedEventArgs(Convert.ToUInt32(args.OldValue), Convert.ToUInt32(args.NewValue)));
                 }
@@ -420,10 +418,10 @@ namespace ZaltaLix.Controls
                         // layers marked hidden are subtracted from all layers.
                         var ghostType = TrimbleShim.GetTBCEnum(TrimbleShim.GhostTreatmentType, "IsInclusionList");
                         var isInclusionList = viewFilter.GhostTreatment == ghostType;
-                        foreach (var line in viewFilter.LayerOverrides)
+                        foreach (var layerOverride in viewFilter.LayerOverrides)
                         {
-                            var visible = line.GetType().GetProperty("Visible").GetValue(line, null);
-                            var serial = line.GetType().GetProperty("LayerSerial").GetValue(line, null);
+                            var visible = layerOverride.GetType().GetProperty("Visible").GetValue(layerOverride, null);
+                            var serial = layerOverride.GetType().GetProperty("LayerSerial").GetValue(layerOverride, null);
                             project.Concordance.Lookup(serial);
                             if (isInclusionList)
                             {
@@ -452,15 +450,14 @@ namespace ZaltaLix.Controls
             {
                 // first time load the whole project
                 string attKey = (string)TrimbleShim.LayerSurfaceType.GetField("LayerAttributeKey", BindingFlags.Static | BindingFlags.Public).GetValue(null);
-                var layersContainer = ((dynamic)m_Project).GetMemberContainer(TrimbleShim.GetTBCEnum(TrimbleShim.MandatoryContainersType, "LayerCollection"));
+                var layersContainer = m_Project.GetMemberContainer(TrimbleShim.GetTBCEnum(TrimbleShim.MandatoryContainersType, "LayerCollection"));
                 foreach (var layer in layersContainer)
                 {
-                    uint? layerSerial = null;
+                    uint? layerCategory = null;
                     IDictionary<string, object> ua = TrimbleShim.GetUserAttributes(layer);
                     if (ua is not null && ua.ContainsKey(attKey))
                     {
-                        var val = (uint)ua[attKey];
-                        layerSerial = val;
+                        layerCategory = (uint)ua[attKey];
                     }
 
                     var n = layer.Name.Trim();
@@ -468,7 +465,7 @@ namespace ZaltaLix.Controls
                     newItem.Text = n;
                     newItem.TextLower = n.ToLower();
                     newItem.Value = layer.SerialNumber;
-                    newItem.Tag = layerSerial;
+                    newItem.Tag = layerCategory;
 
                     if (layer.SerialNumber != m_Layer0.SerialNumber)
                     {
@@ -638,16 +635,16 @@ namespace ZaltaLix.Controls
             string attKey = (string)TrimbleShim.LayerSurfaceType.GetField("LayerAttributeKey", BindingFlags.Static | BindingFlags.Public).GetValue(null);
 
             bool hasOne = false;
-            var layersContainer = ((dynamic)m_Project).GetMemberContainer(TrimbleShim.GetTBCEnum(TrimbleShim.MandatoryContainersType, "LayerCollection"));
+            var layersContainer = m_Project.GetMemberContainer(TrimbleShim.GetTBCEnum(TrimbleShim.MandatoryContainersType, "LayerCollection"));
             foreach (var layer in layersContainer)
             {
                 IDictionary<string, object> ua = TrimbleShim.GetUserAttributes(layer);
                 if (ua is not null && ua.ContainsKey(attKey))
                 {
-                    uint layerSerial = (uint)ua[attKey];
+                    uint layerCategory = (uint)ua[attKey];
                     foreach (var item in s_TakeoffFilterOptions)
                     {
-                        if (item.Value == layerSerial)
+                        if (item.Value == layerCategory)
                         {
                             item.Visibility = Visibility.Visible;
                             hasOne = true;
