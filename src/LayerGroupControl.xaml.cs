@@ -264,9 +264,9 @@ namespace ZaltaLix.Controls
             if ((boolFilters == true) && (string.IsNullOrEmpty(strFilter)))
                 boolFilters = false;
 
-            var zoneCollection = this.TrimbleShim.LayerGroupCollection(m_Project, true);
+            var layerGroupCollection = this.TrimbleShim.LayerGroupCollection(m_Project, true);
 
-            foreach (var item in zoneCollection)
+            foreach (var item in layerGroupCollection)
             {
                 bool boolContains = true;
 
@@ -316,19 +316,19 @@ namespace ZaltaLix.Controls
         {
             if (sender != null)
             {
-                ComboBox temp = (sender as ComboBox);
-                if (temp.SelectedValue != null)
+                ComboBox combo = (sender as ComboBox);
+                if (combo.SelectedValue != null)
                 {
                     // SerialNumber is updated even during a programmatic reload, so the bound
                     // value follows whatever the rebuilt list selected. A null selection leaves
                     // SerialNumber unchanged.
-                    this.SerialNumber = (uint)temp.SelectedValue;
+                    this.SerialNumber = (uint)combo.SelectedValue;
 
                     // Only a selection made by the user ends filter mode and restores the full
                     // list.
                     if (ignoreChange != true)
                     {
-                        temp.Tag = false;
+                        combo.Tag = false;
 
                         this.btnFilter.IsChecked = false;
                         this.btnFilter_Click(this.btnFilter, null);
