@@ -34,9 +34,7 @@ namespace ZaltaLix.Controls
       {
 				ResourceReader reader = new ResourceReader(Executing.GetManifestResourceStream(Resource));
 				IDictionaryEnumerator enumerator = reader.GetEnumerator();
-				int count = 0;
 				while(enumerator.MoveNext()) {
-					count++;
 					resources.Add(string.Format("{0}", enumerator.Key).ToLower());
         }
 				reader.Close();

@@ -479,7 +479,7 @@ namespace ZaltaLix.Controls
             if (colors == null || colors.Count == 0) { return; }
 
             List<System.Windows.Media.Color> gradientColors = new List<System.Windows.Media.Color>();
-            List<System.Windows.Media.Color> colors2 = new List<System.Windows.Media.Color>();
+            List<System.Windows.Media.Color> darkenedColors = new List<System.Windows.Media.Color>();
 
             float lightenFactor = 0.6f;
             float darkenFactor = 0.9f;
@@ -492,7 +492,7 @@ namespace ZaltaLix.Controls
                 foreach (System.Windows.Media.Color color in colors)
                 {
                     gradientColors.Add(lightenColor(color, lightenFactor));
-                    colors2.Add(darkenColor(color, darkenFactor));
+                    darkenedColors.Add(darkenColor(color, darkenFactor));
                     count++;
                 }
                 // Both factors step down by 0.3 after the first pass. The second pass therefore
@@ -503,14 +503,14 @@ namespace ZaltaLix.Controls
                 while (count < ColumnCount)
                 {
                     gradientColors.Add(System.Windows.Media.Colors.White);
-                    colors2.Add(System.Windows.Media.Colors.White);
+                    darkenedColors.Add(System.Windows.Media.Colors.White);
                     count++;
                 }
             }
 
             // Darkened rows are collected separately and appended last, so the lightened rows
             // always come before them.
-            gradientColors.AddRange(colors2);
+            gradientColors.AddRange(darkenedColors);
             CustomPalette customPalette = new CustomPalette(null, gradientColors);
             this.Palettes.Add(customPalette);
         }
